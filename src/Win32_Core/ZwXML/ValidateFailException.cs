@@ -1,0 +1,11 @@
+using ZwBase;
+
+namespace ZwXMLWin
+{
+    public class ValidateFailException:ZwException
+    {
+        public ValidateFailException(string cls, string func, string desc):base(cls, func, desc, FaultLevel.FATEL)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using ZwXML;
+
+namespace ZwXMLWin
+{
+    public struct DFDContext
+    {
+         public string curCls;
+         public string curId;
+    }
+}
