@@ -2,6 +2,7 @@ using System.Text;
 using ZwBase;
 using ZwXML;
 using ZwWinBase;
+using Encoding = System.Text.Encoding;
 
 namespace ZwXMLWin
 {

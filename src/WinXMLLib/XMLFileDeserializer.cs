@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using ZwXML;
 using ZwBase;
+using Encoding = System.Text.Encoding;
 
 namespace ZwXMLWin 
 {

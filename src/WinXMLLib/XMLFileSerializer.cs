@@ -1,6 +1,7 @@
 using System.Text;
 using ZwXML;
 using ZwBase;
+using Encoding = System.Text.Encoding;
 
 namespace ZwXMLWin
 {
