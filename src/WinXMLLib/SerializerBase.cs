@@ -292,7 +292,7 @@ namespace ZwXMLWin
             {
                 WriteValue(value);
             }
-            EndWriteElement(bVolumeElmWriting);
+            EndWriteElement(!bVolumeElmWriting);
         }
 
         public void WriteElementLine(string cls, string id, string name, string nssymble, string ns, Dictionary<string, string> atts, string value)

@@ -166,6 +166,7 @@ namespace ZwXMLWin
 									//如果只剩下文档类
 									//所有子元素已被全部读出，那么函数应当直接退出
 									m_bufPos = m_bufValidPos + 1;
+									Reader.ReadToEnd();
 									return;
 								}
 								else
@@ -471,12 +472,12 @@ namespace ZwXMLWin
 		{
 			if (str == null) throw new InvalidArgException(GetType().FullName, "ParseString", "null string 'str' to parse");
 
-            if (str.Contains(Constan.s_strId))
+            if (str.StartsWith(Constan.s_strId))
 			{
 				GetEquationFrom(str, out str1, out str2);
 				return eElementInfoType.Id;
 			}
-			else if (str.Contains(Constan.s_strName))
+			else if (str.StartsWith(Constan.s_strName))
 			{
 				GetEquationFrom(str, out str1, out str2);
 				return eElementInfoType.Name;

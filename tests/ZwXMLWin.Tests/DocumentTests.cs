@@ -16,17 +16,17 @@ namespace ZwXMLWin.Tests
         [Fact]
         public void LoadBuildsTheTreeOfAnXMLFile()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Root id=\"1\" name=\"r\">\n\t<A id=\"2\" k=\"v\">one</A>\n\t<B id=\"3\">\n\t\t<C id=\"4\"></C>\n\t</B>\n</Root>\n");
+            string path = TempFile.Write(TempFile.Sample);
             Document doc = new Document(new ValidatorFactory());
             doc.Load(new XMLFileDeserializer(path));
             File.Delete(path);
 
             Assert.Equal("Root", doc.Root.Class);
             Assert.Equal("r", doc.Root.Name);
+            Assert.Equal("urn:p", doc.Root.Namespace);
             Assert.Equal(2, doc.Root.GetSubElementCount());
             Element a = doc.Root.SubElements[0];
-            Assert.Equal("2", a.Id);
+            Assert.Equal("p:A", a.Class);
             Assert.Equal("one", a.Value);
             Assert.Equal("v", a.Attributs["k"]);
             Element c = doc.Root.SubElements[1].SubElements[0];
@@ -46,6 +46,7 @@ namespace ZwXMLWin.Tests
 
             Assert.Throws<ValidateFailException>(() => doc.AddElement(root, "xmlItem", "3", null, null, null, null, null));
             Assert.Throws<ValidateFailException>(() => doc.AddElement(root, "p:Item", "3", "a", null, null, null, null));
+            Assert.Throws<ValidateFailException>(() => doc.AddElement(root, "Item", "3", "a>b", null, null, null, null));
             Assert.Throws<ValidateFailException>(() => doc.AddElement(good, "Sub", "3", null, null, null, null, null));
             Assert.Throws<ValidateFailException>(() => doc.AddElement(root, "Item", "3", null, null, null, Atts("id", "5"), null));
             Assert.Throws<ValidateFailException>(() => doc.AddElement(root, "Item", "3", null, null, null, Atts("Name", "n"), null));

@@ -9,7 +9,7 @@ namespace ZwXMLWin
         private static readonly List<string> m_entityreference = new List<string> { "&lt;", "&gt;", "&amp;", "&apos;", "&quot;" };        
         private static readonly String symblerule = @"^xml|^[^a-zA-Z_]|.*[\p{P}\p{S}\s-[-_.]]";
         private static readonly String idrule = @"^[0-9]$|^[1-9]\d*\d$";
-        private static readonly String attsrule = @"[/<""]";
+        private static readonly String attsrule = @"[/<"">]";
         private static readonly String valuerule = @"[<]";
         private static readonly String namespacevaluerule = @"[<""]";
 
