@@ -68,7 +68,7 @@ namespace ZwXMLWin
         // is read next block is necessary
         protected bool NeeadReadNextBlock()
         {
-            return this.m_bufPos > this.m_bufValidPos || m_bufValidPos == 0;
+            return this.m_bufPos > this.m_bufValidPos || m_buf == null;
         }
 
         // read next block with alert if necessary

@@ -83,7 +83,7 @@ namespace ZwXMLWin
 
 		public virtual void OutputFloat(double d)
 		{
-			OutputString(d.ToString());
+			OutputString(d.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}		
 
 		public virtual void ClearAll()

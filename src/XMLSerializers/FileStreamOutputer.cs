@@ -33,6 +33,8 @@ namespace ZwXMLWin
             set
             {
                 m_encoding = value;
+                if (m_writer != null)
+                    m_writer.Close();
                 m_writer = null;
             }
         }

@@ -59,6 +59,7 @@ namespace ZwXMLWin.Tests
             Assert.Throws<ValidateFailException>(() => validator.VerifyAddAttribut("k", "w"));
             Assert.Equal("w", validator.VerifyAttribut("k", "w"));
             Assert.Throws<ValidateFailException>(() => validator.VerifyAttribut("missing", "w"));
+            Assert.Equal("other", new ValidatorFactory().CreateElementValidator(root, doc).VerifyNameModify("other"));
             Assert.Equal(1, root.GetSubElementCount());
         }
     }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Xunit;
 using ZwBase;
 using ZwXML;
@@ -29,6 +31,33 @@ namespace ZwXMLWin.Tests
             serializer.EndWriteDocument();
 
             Assert.Equal(TempFile.Header + "<Root id=\"1\" name=\"r\" xmlns:p=\"urn:p\">\n\t<p:A id=\"2\" name=\"a\" k=\"v\">\n\t\tone\n\t</p:A>\n\t<B>\n\t\t<C name=\"c\">two</C>\n\t</B>\n</Root>\n", File.ReadAllText(path));
+            File.Delete(path);
+        }
+
+        private class OutputerSerializer : XMLFileSerializer
+        {
+            public OutputerSerializer(System.Text.Encoding encoding, string fname) : base(encoding, fname) { }
+            public IOutputer Outputer { get { return Writer; } }
+        }
+
+        [Fact]
+        public void SerializerWriterReopensOnANewEncodingAndWritesInvariantNumbers()
+        {
+            string path = Path.GetTempFileName();
+            OutputerSerializer serializer = new OutputerSerializer(new UTF8Encoding(false), path);
+            Assert.Equal("\n", serializer.Outputer.NewLine);
+            serializer.Encoding = System.Text.Encoding.Unicode;
+            serializer.BeginWriteDocument();
+            serializer.EndWriteDocument();
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-16\"?>\n", File.ReadAllText(path));
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            serializer = new OutputerSerializer(new UTF8Encoding(false), path);
+            serializer.Outputer.OutputFloat(1.5);
+            Thread.CurrentThread.CurrentCulture = culture;
+            serializer.Close();
+            Assert.Equal("1.5", File.ReadAllText(path));
             File.Delete(path);
         }
 

@@ -145,7 +145,7 @@ namespace ZwXMLWin
             {
                 throw new ValidateFailException(GetType().FullName, "VerifyNameModify", "character '&' not match a character ';' or entity reference not define");
             }
-            if (!string.IsNullOrEmpty(name) && m_doc.Root != null && m_element.Parent.GetSubElementByName(name, false, m_element.Class) != null)
+            if (!string.IsNullOrEmpty(name) && m_doc.Root != null && m_element.Parent != null && m_element.Parent.GetSubElementByName(name, false, m_element.Class) != null)
             {
                 throw new ValidateFailException(GetType().FullName, "VerifyNameModify", String.Format("duplicate element name {0}", name));
             }
