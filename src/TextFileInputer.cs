@@ -173,13 +173,13 @@ namespace ZwXMLWin
         {
             switch (encoding)
             {
-                case ZwBase.Encoding.eEncoding.ascii0: return System.Text.Encoding.Default;
-                case ZwBase.Encoding.eEncoding.ascii1: return System.Text.Encoding.UTF7;
-                case ZwBase.Encoding.eEncoding.ascii2: return System.Text.Encoding.UTF8;
-                case ZwBase.Encoding.eEncoding.ascii3: return System.Text.Encoding.Unicode;
-                case ZwBase.Encoding.eEncoding.ascii4: return System.Text.Encoding.BigEndianUnicode;
-                case ZwBase.Encoding.eEncoding.ascii5:
-                case ZwBase.Encoding.eEncoding.ascii6: return System.Text.Encoding.UTF32;
+                case ZwBase.Encoding.eEncoding.Default: return System.Text.Encoding.Default;
+                case ZwBase.Encoding.eEncoding.UTF7: return System.Text.Encoding.UTF7;
+                case ZwBase.Encoding.eEncoding.UTF8: return System.Text.Encoding.UTF8;
+                case ZwBase.Encoding.eEncoding.Unicode: return System.Text.Encoding.Unicode;
+                case ZwBase.Encoding.eEncoding.BigEndianUnicode: return System.Text.Encoding.BigEndianUnicode;
+                case ZwBase.Encoding.eEncoding.UTF32:
+                case ZwBase.Encoding.eEncoding.BigEndianUTF32: return System.Text.Encoding.UTF32;
                 default: throw new InputStreamException("DiskFileDeserializer", "ConvertZwEncoding", "unkown encoding");
             }
         }
