@@ -54,9 +54,7 @@ namespace ZwXMLWin
                     {
                         if (dirname.IndexOf(c) != -1)
                         {
-                            string sb = "file path should not contains character: \"";
-                            sb = sb + c.ToString() + "\"";
-                            throw new InvalidArgException(this.GetType().FullName, "FileName(set)", sb);
+                            throw new InvalidArgException(this.GetType().FullName, "FileName(set)", "file path should not contains character: \"" + c + "\"");
                         }
                     }
 
@@ -66,9 +64,7 @@ namespace ZwXMLWin
                     {
                         if (filename.IndexOf(c) != -1)
                         {
-                            string sb = "File name should not contains character: \"";
-                            sb = sb + c.ToString() + "\"";
-                            throw new InvalidArgException(this.GetType().FullName, "FileName(set)", sb);
+                            throw new InvalidArgException(this.GetType().FullName, "FileName(set)", "File name should not contains character: \"" + c + "\"");
                         }
                     }
 

@@ -161,7 +161,7 @@ namespace ZwXMLWin
 			}
 			
 			int curN = level - 11;
-			string str = Constan.s_strTabs[10].Clone().ToString();
+			string str = Constan.s_strTabs[10];
 			for (; curN >= 0; --curN)
 			{
 				str += Constan.s_strTab;

@@ -282,7 +282,7 @@ namespace ZwXMLWin
 			int curTotalReadedLength = s_bufferSize;
 			int curAppendTimes = 1;
 			StringBuilder strBuilder = new StringBuilder(curTotalReadedLength);
-			int curced = 0;
+			int curReadedLength = 0;
 			while (!bFindValidSymbleEnding)
 			{
 				//这时的m_bufPos是虚位置偏移量
@@ -302,9 +302,9 @@ namespace ZwXMLWin
 				}
 
 				//追加读入的值
-				if ((curced = m_bufPos - posStart) > 0)
+				if ((curReadedLength = m_bufPos - posStart) > 0)
 				{
-					strBuilder.Append(m_buf, posStart, curced);
+					strBuilder.Append(m_buf, posStart, curReadedLength);
 					if (!bFindValidSymbleEnding && (curTotalReadedLength - strBuilder.Length < s_bufferSize))
 					{
 						//容量倍增
